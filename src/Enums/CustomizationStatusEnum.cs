@@ -1,0 +1,10 @@
+namespace zenneDex.Enums
+{
+    public enum CustomizationStatusEnum
+    {
+        InProgress = 1,
+        Completed = 2,
+        Ordered = 3,
+        Cancelled = 4
+    }
+}

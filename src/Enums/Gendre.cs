@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace zenneDex.Enums
+{
+    public enum Gendre
+    {
+        [Description("ذكر")]
+        MALE,
+
+        [Description("انثى")]
+        FEMALE,
+    }
+}

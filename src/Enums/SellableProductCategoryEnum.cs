@@ -1,0 +1,10 @@
+namespace zenneDex.Enums
+{
+    public enum SellableProductCategoryEnum
+    {
+        Stationer,
+        Books,
+        Packaging, 
+        MarketingMaterials
+    }
+}

@@ -1,0 +1,96 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.HttpResults;
+using Microsoft.AspNetCore.Mvc;
+using System.Security.Claims;
+using zenneDex.Entities;
+using zenneDex.Services;
+using zenneDex.Requests;
+
+namespace vendorApproverBackend.Controllers
+{
+    [ApiController]
+    [Route("api/v1/user")]
+    public class UsersController : ControllerBase
+    {
+        private readonly UserService _userService;
+
+        public UsersController(UserService userService)
+        {
+            _userService = userService;
+        }
+
+        [HttpGet("current_user")]
+        [Authorize(Roles = "ADMIN,USER,SUB_ADMIN")]
+        public async Task<ActionResult<User>> GetCurrentUser()
+        {
+
+            // Accessing the username claim
+            string? username = User.FindFirstValue(ClaimTypes.Name);
+
+            if (string.IsNullOrEmpty(username))
+            {
+                return Unauthorized("Username claim not found in token.");
+            }
+
+
+            // Fetch user from the database
+            User? user = await _userService.FindByUsernameAsync(username);
+            if (user == null)
+            {
+                return NotFound("User not found.");
+            }
+            return Ok(user);
+        }
+
+        [HttpPatch("update_User_profile/{userId}")]
+        [Authorize(Roles = "ADMIN,USER,SUB_ADMIN")]
+        public async Task<ActionResult<User>> UpdateEmployeeProfile(long userId, [FromBody] UpdateProfileRequest request)
+        {
+            try
+            {
+                // Use the service method to update
+                var updatedUser = await _userService.UpdateUserProfileAsync(userId, request);
+
+                if (updatedUser == null)
+                {
+                    return NotFound($"User with ID {userId} not found.");
+                }
+
+                return Ok(updatedUser);
+            }
+            catch (Exception ex)
+            {
+                return StatusCode(StatusCodes.Status406NotAcceptable, "An error occurred while updating the profile: " + ex.Message);
+            }
+        }
+
+        [HttpPatch("update_password/{userId}")]
+        [Authorize(Roles = "ADMIN,USER,SUB_ADMIN")]
+        public async Task<ActionResult> UpdatePassword(
+                 long userId,
+                 [FromBody] UpdatePasswordRequest request)
+        {
+            
+            try
+            {
+                var updatedUser = await _userService.UpdateUserPasswordAsync(userId, request);
+
+                if (updatedUser == null)
+                {
+                    return NotFound($"User with ID {userId} not found.");
+                }
+
+                return Ok(new SuccessResponse<string>("Password updated successfully."));
+            }
+            catch (InvalidOperationException ex) when (ex.Message == "Old password is not correct.")
+            {
+                return StatusCode(StatusCodes.Status406NotAcceptable, "Old password is not correct.");
+            }
+            catch (Exception ex)
+            {
+                return StatusCode(500, "An error occurred while updating the password: " + ex.Message);
+            }
+        }
+    }   
+}
