@@ -358,7 +358,7 @@ namespace zenneDex.Controllers
             var result = await _customizableProductService.GetAllProductsPgAsync(
                 page,
                 size,
-                andArchived: false, // You can expose this if needed
+                includeArchived: false, // You can expose this if needed
                 categoryId,
                 lowPrice,
                 highPrice,
@@ -398,7 +398,7 @@ namespace zenneDex.Controllers
         [HttpGet("get-all-carousels-list")]
         public async Task<IActionResult> GetAllCarousels()
         {
-            var items = await _carouselService.GetAllFIltredAsync(includeInactive: true);
+            var items = await _carouselService.GetAllFIltredAsync(status: null);
             return Ok(items);
         }
 

@@ -11,7 +11,7 @@ namespace zenneDex.Controllers
 {
     [ApiController]
     [Route("api/admin/[controller]")]
-    [Authorize(Roles = "Admin")]
+    [Authorize(Roles = "ADMIN")]
     public class StepTemplateController : ControllerBase
     {
         private readonly StepTemplateService _service;

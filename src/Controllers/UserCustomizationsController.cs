@@ -244,7 +244,7 @@ namespace zenneDex.Controllers
 
      //9. Get All Completed Customizations
     [HttpGet("admin/all")]
-    [Authorize(Roles = "Admin")]
+    [Authorize(Roles = "ADMIN")]
     public async Task<ActionResult<IEnumerable<UserCustomizationDto>>> GetAllCompletedCustomizations()
     {
         try

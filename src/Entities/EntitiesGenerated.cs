@@ -52,6 +52,8 @@ public class Offer
     public ICollection<DynamicValue> Title { get; set; } = new List<DynamicValue>();
     [NotMapped]
     public ICollection<DynamicValue> Description { get; set; } = new List<DynamicValue>();
+    public ICollection<DynamicValue> DynamicValueTitles { get; set; } = new List<DynamicValue>();
+    public ICollection<DynamicValue> DynamicValueDescriptions { get; set; } = new List<DynamicValue>();
     /// <summary>
     /// A new offer starts active but not public; both flags have to be set before it counts as
     /// both.

@@ -16,12 +16,13 @@ namespace zenneDex.Services
         private readonly HttpClient _http;
         private readonly DataContext _context;
 
-        private const string BaseUrl = "https://apix.stag.calvinopress.com";
+        private readonly string BaseUrl;
 
-        public CalviNopressService(HttpClient http, DataContext context)
+        public CalviNopressService(HttpClient http, DataContext context, IConfiguration configuration)
         {
             _http = http;
             _context = context;
+            BaseUrl = configuration["CalviNopress:BaseUrl"]!;
         }
 
         public async Task<string> LoginAsync(string username, string password)

@@ -7,10 +7,18 @@ namespace zenneDex.Services
     public class EmailService
     {
         // --- DIRECT SMTP CONFIG ---
-        private readonly string _host = "ssl0.ovh.net";
-        private readonly int _port = 587;
-        private readonly string _username = "reports@mailer.example";
-        private readonly string _password = "<SMTP_PASSWORD>";
+        private readonly string _host;
+        private readonly int _port;
+        private readonly string _username;
+        private readonly string _password;
+
+        public EmailService(IConfiguration configuration)
+        {
+            _host = configuration["Smtp:Host"]!;
+            _port = int.Parse(configuration["Smtp:Port"]!);
+            _username = configuration["Smtp:Username"]!;
+            _password = configuration["Smtp:Password"]!;
+        }
 
         /// <summary>
         /// Sends one PDF to one recipient; failures are written to the console and not rethrown, so

@@ -9,15 +9,18 @@ public class FacebookOAuthService : BaseOAuthService
 {
     private readonly OAuthSettingsService _settingsService;
     private readonly IHttpClientFactory _httpClientFactory;
+    private readonly IConfiguration _configuration;
 
     public FacebookOAuthService(
         OAuthSettingsService settingsService,
         UserService userService,
         TokenService tokenService,
-        IHttpClientFactory httpClientFactory) : base(userService, tokenService)
+        IHttpClientFactory httpClientFactory,
+        IConfiguration configuration) : base(userService, tokenService)
     {
         _settingsService = settingsService;
         _httpClientFactory = httpClientFactory;
+        _configuration = configuration;
     }
 
     public async Task<(zenneDex.Entities.User user, string jwt, string? error)> HandleLoginCallbackAsync(string code)
@@ -26,7 +29,7 @@ public class FacebookOAuthService : BaseOAuthService
         var client = _httpClientFactory.CreateClient();
 
         var redirectUri = "https://api.printshop.example/api/v1/oauth/facebook/callback";
-        var url = $"https://graph.facebook.com/v12.0/oauth/access_token?" +
+        var url = $"{_configuration["OAuth:FacebookTokenUrl"]}?" +
                   $"client_id={settings.FacebookAppId}&redirect_uri={Uri.EscapeDataString(redirectUri)}&" +
                   $"client_secret={settings.FacebookAppSecret}&code={code}";
 
@@ -39,7 +42,7 @@ public class FacebookOAuthService : BaseOAuthService
         var tokenData = await tokenResponse.Content.ReadFromJsonAsync<JsonElement>();
         var accessToken = tokenData.GetProperty("access_token").GetString();
 
-        var userResponse = await client.GetAsync($"https://graph.facebook.com/me?fields=id,name,email&access_token={accessToken}");
+        var userResponse = await client.GetAsync($"{_configuration["OAuth:FacebookProfileUrl"]}?fields=id,name,email&access_token={accessToken}");
         var fbUser = await userResponse.Content.ReadFromJsonAsync<JsonElement>();
 
         var externalUser = new ExternalUserData

@@ -27,8 +27,8 @@ public class GeminiService : IGeminiService
 
     public async Task<ImageGenerationResponse> GenerateImageAsync(GeminiImageRequest request)
     {
-        var apiKey = "YOUR_FAL_API_KEY";
-        const string url = "https://fal.run/fal-ai/flux/schnell";
+        var apiKey = _configuration["Fal:ApiKey"];
+        var url = _configuration["Fal:GenerateUrl"];
 
         // The prompt is passed through as given.
         var enhancedPrompt = request.Prompt;
@@ -116,8 +116,8 @@ public class GeminiService : IGeminiService
 
     public async Task<ImageGenerationResponse> EditImageAsync(GeminiEditRequest request)
     {
-        var apiKey = "YOUR_FAL_API_KEY";
-        const string url = "https://fal.run/fal-ai/flux/schnell/image-to-image";
+        var apiKey = _configuration["Fal:ApiKey"];
+        var url = _configuration["Fal:EditUrl"];
 
         // Remove data URI prefix if present
         var imageData = request.ImageBase64;

@@ -1,6 +1,7 @@
 using zenneDex.Data;
 using zenneDex.Entities;
 using zenneDex.Responses;
+using zenneDex.Enums;
 using FirebaseAdmin.Messaging;
 using Microsoft.EntityFrameworkCore;
 

@@ -18,11 +18,13 @@ namespace zenneDex.Services
     {
         private readonly OAuthSettingsService _settingsService;
         private readonly IHttpClientFactory _httpClientFactory;
+        private readonly IConfiguration _configuration;
 
-        public GoogleOAuthService(OAuthSettingsService settingsService, UserService userService, TokenService tokenService, IHttpClientFactory httpClientFactory) : base(userService, tokenService)
+        public GoogleOAuthService(OAuthSettingsService settingsService, UserService userService, TokenService tokenService, IHttpClientFactory httpClientFactory, IConfiguration configuration) : base(userService, tokenService)
         {
             _settingsService = settingsService;
             _httpClientFactory = httpClientFactory;
+            _configuration = configuration;
         }
 
         /// <summary>
@@ -37,7 +39,7 @@ namespace zenneDex.Services
             var client = _httpClientFactory.CreateClient();
             // The redirect_uri must match the one used when the user was sent to the provider, or
             // the exchange is refused; each provider below has its own fixed path.
-            var tokenResponse = await client.PostAsync("https://oauth2.googleapis.com/token", new FormUrlEncodedContent(new Dictionary<string, string>
+            var tokenResponse = await client.PostAsync(_configuration["OAuth:GoogleTokenUrl"], new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 ["code"] = code, ["client_id"] = settings.GoogleClientId!, ["client_secret"] = settings.GoogleClientSecret!,
                 ["redirect_uri"] = "https://server.printshop.example/api/v1/oauth/google/callback", ["grant_type"] = "authorization_code"
@@ -52,7 +54,7 @@ namespace zenneDex.Services
             // The bearer header is set on this client only after the code exchange, so the token
             // request itself goes out without it.
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-            var userResponse = await client.GetAsync("https://www.googleapis.com/oauth2/v2/userinfo");
+            var userResponse = await client.GetAsync(_configuration["OAuth:GoogleUserInfoUrl"]);
             // The userinfo status is not checked; a missing email, name or id throws at
             // GetProperty.
             var googleUser = await userResponse.Content.ReadFromJsonAsync<JsonElement>();
@@ -76,18 +78,20 @@ namespace zenneDex.Services
     {
         private readonly OAuthSettingsService _settingsService;
         private readonly IHttpClientFactory _httpClientFactory;
+        private readonly IConfiguration _configuration;
 
-        public InstagramOAuthService(OAuthSettingsService settingsService, UserService userService, TokenService tokenService, IHttpClientFactory httpClientFactory) : base(userService, tokenService)
+        public InstagramOAuthService(OAuthSettingsService settingsService, UserService userService, TokenService tokenService, IHttpClientFactory httpClientFactory, IConfiguration configuration) : base(userService, tokenService)
         {
             _settingsService = settingsService;
             _httpClientFactory = httpClientFactory;
+            _configuration = configuration;
         }
 
         public async Task<(User? user, string? token, string? error)> HandleLoginCallbackAsync(string code)
         {
             var settings = await _settingsService.GetOrCreateSettingsAsync();
             var client = _httpClientFactory.CreateClient();
-            var tokenResponse = await client.PostAsync("https://api.instagram.com/oauth/access_token", new FormUrlEncodedContent(new Dictionary<string, string>
+            var tokenResponse = await client.PostAsync(_configuration["OAuth:InstagramTokenUrl"], new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 ["client_id"] = settings.InstagramAppId!, ["client_secret"] = settings.InstagramAppSecret!,
                 ["grant_type"] = "authorization_code", ["redirect_uri"] = "https://server.printshop.example/api/auth/oauth/instagram/callback", ["code"] = code
@@ -103,7 +107,7 @@ namespace zenneDex.Services
             // The token goes in the query string here rather than a bearer header, and the
             // response status is never checked, so an error body fails at GetProperty below with
             // an exception, not a tuple error.
-            var userResponse = await client.GetAsync($"https://graph.instagram.com/me?fields=id,username&access_token={accessToken}");
+            var userResponse = await client.GetAsync($"{_configuration["OAuth:InstagramProfileUrl"]}?fields=id,username&access_token={accessToken}");
             var instaProfile = await userResponse.Content.ReadFromJsonAsync<JsonElement>();
 
             var externalUser = new ExternalUserData
@@ -124,18 +128,20 @@ namespace zenneDex.Services
     {
         private readonly OAuthSettingsService _settingsService;
         private readonly IHttpClientFactory _httpClientFactory;
+        private readonly IConfiguration _configuration;
 
-        public LinkedInOAuthService(OAuthSettingsService settingsService, UserService userService, TokenService tokenService, IHttpClientFactory httpClientFactory) : base(userService, tokenService)
+        public LinkedInOAuthService(OAuthSettingsService settingsService, UserService userService, TokenService tokenService, IHttpClientFactory httpClientFactory, IConfiguration configuration) : base(userService, tokenService)
         {
             _settingsService = settingsService;
             _httpClientFactory = httpClientFactory;
+            _configuration = configuration;
         }
 
         public async Task<(User? user, string? token, string? error)> HandleLoginCallbackAsync(string code)
         {
             var settings = await _settingsService.GetOrCreateSettingsAsync();
             var client = _httpClientFactory.CreateClient();
-            var request = new HttpRequestMessage(HttpMethod.Post, "https://www.linkedin.com/oauth/v2/accessToken");
+            var request = new HttpRequestMessage(HttpMethod.Post, _configuration["OAuth:LinkedInTokenUrl"]);
             request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 ["grant_type"] = "authorization_code", ["code"] = code, ["client_id"] = settings.LinkedInClientId!,
@@ -149,7 +155,7 @@ namespace zenneDex.Services
             string accessToken = tokenData.GetProperty("access_token").GetString()!;
 
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-            var profileResponse = await client.GetAsync("https://api.linkedin.com/v2/userinfo");
+            var profileResponse = await client.GetAsync(_configuration["OAuth:LinkedInUserInfoUrl"]);
             var liUser = await profileResponse.Content.ReadFromJsonAsync<JsonElement>();
 
             var externalUser = new ExternalUserData

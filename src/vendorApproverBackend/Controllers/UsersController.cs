@@ -6,6 +6,7 @@ using System.Security.Claims;
 using zenneDex.Entities;
 using zenneDex.Services;
 using zenneDex.Requests;
+using zenneDex.Responses;
 
 namespace vendorApproverBackend.Controllers
 {
@@ -18,6 +19,35 @@ namespace vendorApproverBackend.Controllers
         public UsersController(UserService userService)
         {
             _userService = userService;
+        }
+
+        /// <summary>
+        /// Password sign-in by username or e-mail; a wrong password or an inactive account is
+        /// refused.
+        /// </summary>
+        [HttpPost("sign_in")]
+        [AllowAnonymous]
+        public async Task<ActionResult<JwtResponse>> SignIn([FromBody] SignInRequest request, [FromServices] TokenService tokenService)
+        {
+            var user = await _userService.FindByLoginIdentifierAsync(request.LoginIdentifier ?? "");
+            if (user == null || !user.Active || !_userService.VerifyPassword(user, request.Password ?? ""))
+            {
+                return Unauthorized("Invalid login or password.");
+            }
+
+            var token = tokenService.CreateToken(user);
+            user.Device = new UserDevice
+            {
+                DeviceType = request.DeviceType ?? "Unknown",
+                DeviceId = request.DeviceId ?? Guid.NewGuid().ToString(),
+                Ip = request.Ip ?? HttpContext.Connection.RemoteIpAddress?.ToString(),
+                LastJwt = token,
+                PushNotificationToken = request.Tokendevice
+            };
+            await _userService.UpdateUserAsync(user);
+
+            return Ok(new JwtResponse(token, string.Empty, user.Role, user.Device.DeviceId, user.Device.DeviceType,
+                user.Device.Ip, DateTime.UtcNow.AddDays(7)));
         }
 
         [HttpGet("current_user")]

@@ -1,0 +1,2 @@
+namespace zenneDex.Constants { }
+namespace zenneDex.DTOs.Response { }
