@@ -40,8 +40,7 @@ start() { # name port command...
     echo $! >"$run/$name.pid"
   fi
 }
-start s3rver 4568 "$root/stubs/node_modules/.bin/s3rver" -d "$run/s3" -a 127.0.0.1 -p 4568 -s \
-  --no-vhost-buckets --configure-bucket zennedex
+start s3rver 4568 node "$root/stubs/s3rver.js" "$run/s3" 4568 zennedex
 start smtp 2525 node "$root/stubs/smtp-server.js" 2525 "$run/mail" "$run/smtp.key" "$run/smtp.crt" \
   reports@mailer.example stand-in-password
 dotnet build "$root/stubs/StandIns" -v q -nologo >/dev/null

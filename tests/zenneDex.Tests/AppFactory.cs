@@ -15,18 +15,19 @@ namespace zenneDex.Tests;
 public class AppFactory : WebApplicationFactory<Program>
 {
     private const string Postgres = "Host=localhost;Port=5432;Username=postgres;Password=postgres";
+    private static readonly string Database = Environment.GetEnvironmentVariable("ZENNEDEX_TEST_DB") ?? "zennedex_test";
 
     public AppFactory()
     {
         using var connection = new NpgsqlConnection(Postgres + ";Database=postgres");
         connection.Open();
-        new NpgsqlCommand("DROP DATABASE IF EXISTS zennedex_test WITH (FORCE)", connection).ExecuteNonQuery();
+        new NpgsqlCommand($"DROP DATABASE IF EXISTS {Database} WITH (FORCE)", connection).ExecuteNonQuery();
     }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseEnvironment("StandIns");
-        builder.UseSetting("ConnectionStrings:DefaultConnection", Postgres + ";Database=zennedex_test");
+        builder.UseSetting("ConnectionStrings:DefaultConnection", Postgres + ";Database=" + Database);
     }
 
     public T Service<T>(IServiceScope scope) where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
