@@ -14,7 +14,7 @@ using zenneDex.Entities;
 namespace zenneDex.Migrations
 {
     [DbContext(typeof(DataContext))]
-    [Migration("20261213163821_InitialDatabaseSetup")]
+    [Migration("20261213165943_InitialDatabaseSetup")]
     partial class InitialDatabaseSetup
     {
         /// <inheritdoc />
@@ -22,7 +22,7 @@ namespace zenneDex.Migrations
         {
 #pragma warning disable 612, 618
             modelBuilder
-                .HasAnnotation("ProductVersion", "10.0.15")
+                .HasAnnotation("ProductVersion", "10.0.4")
                 .HasAnnotation("Relational:MaxIdentifierLength", 63);
 
             NpgsqlModelBuilderExtensions.UseIdentityByDefaultColumns(modelBuilder);
