@@ -44,7 +44,7 @@ start s3rver 4568 node "$root/stubs/s3rver.js" "$run/s3" 4568 zennedex
 start smtp 2525 node "$root/stubs/smtp-server.js" 2525 "$run/mail" "$run/smtp.key" "$run/smtp.crt" \
   reports@mailer.example stand-in-password
 dotnet build "$root/stubs/StandIns" -v q -nologo >/dev/null
-start standins 5099 dotnet run --no-build --project "$root/stubs/StandIns" --urls http://127.0.0.1:5099
+start standins 5099 dotnet "$root/stubs/StandIns/bin/Debug/net10.0/StandIns.dll" --urls http://127.0.0.1:5099
 
 for port in 4568 2525 5099; do
   for _ in $(seq 60); do (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null && break; sleep 1; done
