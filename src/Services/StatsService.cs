@@ -341,7 +341,13 @@ if (response.TotalPaidAmount > 0)
     IQueryable<ProductStatDto> finalQuery;
     if (isSellable == true) finalQuery = sellableStats;
     else if (isSellable == false) finalQuery = customizableStats;
-    else finalQuery = sellableStats.Union(customizableStats);
+    else
+    {
+        // A list of names cannot cross a SQL UNION, so both groupings are read and joined here,
+        // then ordered, counted and paged as below.
+        var both = (await sellableStats.ToListAsync()).Union(await customizableStats.ToListAsync()).OrderByDescending(x => x.Revenue).ToList();
+        return new PagedResult<ProductStatDto>(both.Skip((page - 1) * size).Take(size).ToList(), both.Count, page, size);
+    }
 
     // Count is taken over the full ordered set before paging; Skip uses a 1-based page, so page 1
     // with size 20 skips 0 and takes 20.
