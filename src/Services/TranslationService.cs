@@ -80,6 +80,7 @@ namespace zenneDex.Services
                 .ToList();
 
             setting.ActiveLanguageTags = finalActiveTags;
+            setting.ActiveLanguages = await _context.Languages.Where(l => finalActiveTags.Contains(l.Tag)).ToListAsync();
 
             _context.TranslationSettings.Update(setting);
             await _context.SaveChangesAsync();

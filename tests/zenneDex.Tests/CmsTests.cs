@@ -231,6 +231,7 @@ public class CmsTests(AppFactory app)
         await (await admin.PutAsJsonAsync("api/Translation/update-active-languages-translation", new[] { "en" })).JsonAsync();
 
         Assert.Equal(["fr", "en", "ar"], updated.GetProperty("activeLanguageTags").EnumerateArray().Select(t => t.GetString()));
+        Assert.Equal(["ar", "en", "fr"], updated.GetProperty("activeLanguages").EnumerateArray().Select(l => l.GetProperty("tag").GetString()).Order());
         Assert.Equal(["fr", "en", "ar"], read.GetProperty("activeLanguageTags").EnumerateArray().Select(t => t.GetString()));
         Assert.Equal(["ar", "en", "fr"], publicRead.GetProperty("activeLanguages").EnumerateArray().Select(l => l.GetProperty("tag").GetString()).Order());
         Assert.Equal(HttpStatusCode.BadRequest, empty.StatusCode);
