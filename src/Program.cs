@@ -13,7 +13,9 @@ var builder = WebApplication.CreateBuilder(args);
 var configuration = builder.Configuration;
 
 builder.Services.AddDbContext<DataContext>(options =>
-    options.UseNpgsql(configuration.GetConnectionString("DefaultConnection")));
+    options.UseNpgsql(configuration.GetConnectionString("DefaultConnection"),
+        // The jsonb columns hold plain classes (pricing configs, 3D config, UV coordinates).
+        npgsql => npgsql.ConfigureDataSource(dataSource => dataSource.EnableDynamicJson())));
 
 builder.Services.AddControllers().AddJsonOptions(options =>
     options.JsonSerializerOptions.ReferenceHandler = ReferenceHandler.IgnoreCycles);

@@ -62,7 +62,7 @@ namespace zenneDex.Services
 
             if (category == null)
             {
-                return null;
+                throw new KeyNotFoundException($"ProductCategory with ID {categoryId} not found.");
             }
 
             bool changed = false;
