@@ -63,6 +63,9 @@ namespace zenneDex.Data
             // OfferForeignKey owns the "OfferId" column; the string OfferId stays out of the table.
             modelBuilder.Entity<OfferProduct>().Ignore(op => op.OfferId);
 
+            // Invoice lines are the order's own items; deleting the invoice frees them.
+            modelBuilder.Entity<Invoice>().HasMany(i => i.InvoiceItems).WithOne(oi => oi.Invoice).OnDelete(DeleteBehavior.SetNull);
+
             modelBuilder.Entity<Mockup>().HasOne(m => m.Thumbnail).WithMany().HasForeignKey(m => m.ThumbnailFileId);
             modelBuilder.Entity<UserMockup>().HasOne(m => m.Thumbnail).WithMany().HasForeignKey(m => m.ThumbnailFileId);
 

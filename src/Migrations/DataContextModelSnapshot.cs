@@ -2150,7 +2150,8 @@ namespace zenneDex.Migrations
 
                     b.HasOne("zenneDex.Entities.Invoice", "Invoice")
                         .WithMany("InvoiceItems")
-                        .HasForeignKey("InvoiceId");
+                        .HasForeignKey("InvoiceId")
+                        .OnDelete(DeleteBehavior.SetNull);
 
                     b.HasOne("zenneDex.Entities.Order", "Order")
                         .WithMany("OrderItems")

@@ -14,7 +14,7 @@ using zenneDex.Entities;
 namespace zenneDex.Migrations
 {
     [DbContext(typeof(DataContext))]
-    [Migration("20261213165943_InitialDatabaseSetup")]
+    [Migration("20261213170612_InitialDatabaseSetup")]
     partial class InitialDatabaseSetup
     {
         /// <inheritdoc />
@@ -2153,7 +2153,8 @@ namespace zenneDex.Migrations
 
                     b.HasOne("zenneDex.Entities.Invoice", "Invoice")
                         .WithMany("InvoiceItems")
-                        .HasForeignKey("InvoiceId");
+                        .HasForeignKey("InvoiceId")
+                        .OnDelete(DeleteBehavior.SetNull);
 
                     b.HasOne("zenneDex.Entities.Order", "Order")
                         .WithMany("OrderItems")

@@ -835,7 +835,8 @@ namespace zenneDex.Migrations
                         name: "FK_OrderItems_invoices_invoice_id",
                         column: x => x.invoice_id,
                         principalTable: "invoices",
-                        principalColumn: "id");
+                        principalColumn: "id",
+                        onDelete: ReferentialAction.SetNull);
                     table.ForeignKey(
                         name: "FK_OrderItems_sellable_products_sellable_product_id",
                         column: x => x.sellable_product_id,
