@@ -223,6 +223,7 @@ public class SalesTests(AppFactory app)
             thawaniRoot = "http://127.0.0.1:5099/thawani", thawaniCheckoutModelUrl = "http://127.0.0.1:5099/checkout/",
             thawaniApiKey = "sk-test", thawaniPublicKey = "pk-test"
         })).JsonAsync();
+        Assert.Equal(HttpStatusCode.BadRequest, (await browser.GetAsync($"api/Public/confirm-payment?token={token}&orderId={orderId}")).StatusCode);
         var redirect = (await (await buyer.PostAsJsonAsync("api/Payment/thawani-pay-order", new
         {
             orderId, unitAmount = 1m, successUrl = "http://shop.example/ok", cancelUrl = "http://shop.example/cancel"
@@ -232,6 +233,9 @@ public class SalesTests(AppFactory app)
         using (var scope = app.Services.CreateScope())
             session = (await app.Service<DataContext>(scope).Orders.SingleAsync(o => o.Id == orderId)).ThawaniSessionId!;
         Assert.Equal($"http://127.0.0.1:5099/checkout/pay/{session}?key=pk-test", redirect);
+        var gateway = new HttpRequestMessage(HttpMethod.Get, $"http://127.0.0.1:5099/thawani/api/v1/checkout/session/{session}") { Headers = { { "thawani-api-key", "sk-test" } } };
+        var held = (await (await Gateway.SendAsync(gateway)).JsonAsync()).GetProperty("data");
+        Assert.Equal((orderId.ToString(), 7500), (held.GetProperty("client_reference_id").GetString(), held.GetProperty("total_amount").GetInt32()));
 
         var unpaid = await browser.GetAsync($"api/Public/confirm-payment?token={token}&orderId={orderId}");
         Assert.Equal("http://localhost:3001/payment/cancel", unpaid.Headers.Location!.ToString());

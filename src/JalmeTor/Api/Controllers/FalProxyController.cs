@@ -66,7 +66,7 @@ namespace JalmeTor.Api.Controllers
                     if (Request.ContentType != null)
                     {
                         forwardRequest.Content.Headers.ContentType = 
-                            new MediaTypeHeaderValue(Request.ContentType);
+                            MediaTypeHeaderValue.Parse(Request.ContentType);
                     }
                 }
                 
