@@ -14,7 +14,7 @@ using zenneDex.Entities;
 namespace zenneDex.Migrations
 {
     [DbContext(typeof(DataContext))]
-    [Migration("20261213170612_InitialDatabaseSetup")]
+    [Migration("20261213171144_InitialDatabaseSetup")]
     partial class InitialDatabaseSetup
     {
         /// <inheritdoc />
