@@ -162,8 +162,6 @@ public class ReportingTests(AppFactory app)
 
     private static string MailDir()
     {
-        var configured = Environment.GetEnvironmentVariable("ZENNEDEX_MAIL_DIR");
-        if (!string.IsNullOrEmpty(configured)) return configured;
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
         while (!File.Exists(Path.Combine(dir.FullName, "src", "zenneDex.csproj"))) dir = dir.Parent!;
         return Path.Combine(dir.FullName, ".run", "mail");
