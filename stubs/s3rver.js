@@ -1,11 +1,14 @@
 // Starts s3rver (npm) as the S3 stand-in, with one adapter in front of it: the AWS SDK sends
 // object bodies in the aws-chunked encoding (SigV4 streaming), which s3rver 3 would store as they
 // come, chunk headers included. The adapter decodes such a body to the plain object before
-// s3rver stores it. Arguments: directory, port, bucket.
+// s3rver stores it. It is served over TLS and answers a host <bucket>.localhost from that bucket
+// (virtual-hosted style, as the stored files' URLs are built) beside the SDK's path-style requests.
+// Arguments: directory, port, bucket, TLS key file, TLS certificate file.
+const fs = require('fs');
 const { Transform } = require('stream');
 const S3rver = require('s3rver');
 
-const [directory, port, bucket] = process.argv.slice(2);
+const [directory, port, bucket, keyFile, certFile] = process.argv.slice(2);
 
 function awsChunkedDecoder() {
   let buffer = Buffer.alloc(0);
@@ -37,9 +40,12 @@ function awsChunkedDecoder() {
 }
 
 const server = new S3rver({ directory, port: Number(port), address: '127.0.0.1', silent: true,
-  vhostBuckets: false, configureBuckets: [{ name: bucket }] });
+  vhostBuckets: false, configureBuckets: [{ name: bucket }],
+  key: fs.readFileSync(keyFile), cert: fs.readFileSync(certFile) });
 
 server.middleware.unshift((ctx, next) => {
+  const [, vhostBucket] = /^(.+)\.localhost$/.exec(ctx.hostname) || [];
+  if (vhostBucket) ctx.path = `/${vhostBucket}${ctx.path}`;
   const headers = ctx.req.headers;
   if ((headers['content-encoding'] || '').includes('aws-chunked')) {
     const decoded = ctx.req.pipe(awsChunkedDecoder());

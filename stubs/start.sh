@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # Starts what the program needs on this machine: PostgreSQL (Debian's package, installed where
-# missing) and the stand-ins for the outside servers: s3rver (S3), the SMTP stand-in (report
-# mails, STARTTLS with a certificate made for this run) and the StandIns web app (sign-in
-# providers, Thawani, fal.ai, CalviNopress). Run state (logs, pids, certificate, data) goes to .run/.
+# missing) and the stand-ins for the outside servers: s3rver (S3, over TLS) and the SMTP stand-in
+# (report mails, STARTTLS), both with a certificate made for this run, and the StandIns web app
+# (sign-in providers, Thawani, fal.ai, CalviNopress). Run state (logs, pids, certificate, data) goes to .run/.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 run="$root/.run"
@@ -27,10 +27,10 @@ if [ ! -d "$root/stubs/node_modules" ]; then
   (cd "$root/stubs" && npm install --no-audit --no-fund --silent)
 fi
 
-if [ ! -f "$run/ca-bundle.pem" ]; then
+if [ ! -f "$run/tls.crt" ]; then # for the SMTP and S3 stand-ins; <bucket>.localhost for virtual-hosted URLs
   openssl req -x509 -newkey rsa:2048 -nodes -days 2 -subj "/CN=localhost" \
-    -addext "subjectAltName=DNS:localhost,IP:127.0.0.1" -keyout "$run/smtp.key" -out "$run/smtp.crt" 2>/dev/null
-  cat /etc/ssl/certs/ca-certificates.crt "$run/smtp.crt" > "$run/ca-bundle.pem"
+    -addext "subjectAltName=DNS:localhost,DNS:zennedex.localhost,IP:127.0.0.1" -keyout "$run/tls.key" -out "$run/tls.crt" 2>/dev/null
+  cat /etc/ssl/certs/ca-certificates.crt "$run/tls.crt" > "$run/ca-bundle.pem"
 fi
 
 start() { # name port command...
@@ -40,8 +40,8 @@ start() { # name port command...
     echo $! >"$run/$name.pid"
   fi
 }
-start s3rver 4568 node "$root/stubs/s3rver.js" "$run/s3" 4568 zennedex
-start smtp 2525 node "$root/stubs/smtp-server.js" 2525 "$run/mail" "$run/smtp.key" "$run/smtp.crt" \
+start s3rver 4568 node "$root/stubs/s3rver.js" "$run/s3" 4568 zennedex "$run/tls.key" "$run/tls.crt"
+start smtp 2525 node "$root/stubs/smtp-server.js" 2525 "$run/mail" "$run/tls.key" "$run/tls.crt" \
   reports@mailer.example stand-in-password
 dotnet build "$root/stubs/StandIns" -v q -nologo >/dev/null
 start standins 5099 dotnet "$root/stubs/StandIns/bin/Debug/net10.0/StandIns.dll" --urls http://127.0.0.1:5099

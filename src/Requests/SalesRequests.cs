@@ -15,12 +15,12 @@ namespace zenneDex.Requests
     {
         public string Type { get; set; } = string.Empty;
         public string Status { get; set; } = string.Empty;
-        public decimal? OfferPrice { get; set; }
-        public decimal? OriginalTotal { get; set; }
-        public decimal? DiscountAmount { get; set; }
+        public decimal OfferPrice { get; set; }
+        public decimal OriginalTotal { get; set; }
+        public decimal DiscountAmount { get; set; }
         public string DiscountType { get; set; } = string.Empty;
-        public decimal? DiscountValue { get; set; }
-        public decimal? DiscountPercentage { get; set; }
+        public decimal DiscountValue { get; set; }
+        public decimal DiscountPercentage { get; set; }
         public DateTime StartDate { get; set; }
         public DateTime EndDate { get; set; }
         public bool? IsFeatured { get; set; }

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using Amazon.S3;
@@ -60,6 +61,14 @@ public class CmsTests(AppFactory app)
         Assert.False(read.GetProperty("published").GetBoolean());
         Assert.Equal(image.GetProperty("id").GetInt64(), read.GetProperty("image").GetProperty("id").GetInt64());
         Assert.Equal("blog-" + tag, await StoredAsync(read.GetProperty("image").GetProperty("url").GetString()!));
+        // The answered URL serves the file, fetched as a browser does: a *.localhost host is this machine.
+        using var browser = new HttpClient(new SocketsHttpHandler { ConnectCallback = async (context, token) =>
+        {
+            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            await socket.ConnectAsync(IPAddress.Loopback, context.DnsEndPoint.Port, token);
+            return new NetworkStream(socket, ownsSocket: true);
+        } });
+        Assert.Equal("blog-" + tag, await browser.GetStringAsync(image.GetProperty("url").GetString()));
         Assert.Equal("جديد", Text(publicRead.GetProperty("titleDynamic"), "ar"));
         Assert.Contains(publicList.EnumerateArray(), b => b.GetProperty("id").GetInt32() == id);
         Assert.Contains(adminList.EnumerateArray(), b => b.GetProperty("id").GetInt32() == id);

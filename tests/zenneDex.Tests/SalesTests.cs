@@ -115,6 +115,20 @@ public class SalesTests(AppFactory app)
     }
 
     [Fact]
+    public async Task Offers_PartialUpdateKeepsAmounts_OfferOrderedAtItsPrice()
+    {
+        var admin = await app.SignInAsync();
+        var (user, _) = await SalesData.UserAsync(app);
+        var id = (await (await admin.PostAsJsonAsync("api/Offers", new { type = "BUNDLE", status = "ACTIVE", offerPrice = 4.4m, originalTotal = 6m, discountAmount = 1.6m })).JsonAsync()).GetProperty("id").GetInt64();
+
+        var updated = await (await admin.PutAsJsonAsync($"api/Offers/{id}", new { isActive = true, title = Localized("Kept", "محفوظ") })).JsonAsync();
+        var order = await (await admin.PostAsJsonAsync("api/Order", new { userId = user.Id, offerIds = new[] { id } })).JsonAsync();
+
+        Assert.Equal((4.4m, 6m, 1.6m), (updated.GetProperty("offerPrice").GetDecimal(), updated.GetProperty("originalTotal").GetDecimal(), updated.GetProperty("discountAmount").GetDecimal()));
+        Assert.Equal(4.4m, order.GetProperty("totalAmount").GetDecimal());
+    }
+
+    [Fact]
     public async Task Orders_CreateTotalsReadPageUpdateStatusAddressAndDelete()
     {
         var admin = await app.SignInAsync();
