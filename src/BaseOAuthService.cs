@@ -45,6 +45,11 @@ public abstract class BaseOAuthService
             return (null, null, $"Email already registered via {user.Provider}.");
         }
 
+        if (!user.Active)
+        {
+            return (null, null, "Account is deactivated.");
+        }
+
         // 2. Create Token
         var token = _tokenService.CreateToken(user);
         

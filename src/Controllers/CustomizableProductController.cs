@@ -88,9 +88,13 @@ namespace zenneDex.Controllers
                 var product = await _service.GetProductDetailByIdAsync(id);
                 return Ok(product);
             }
-            catch (Exception ex)
+            catch (KeyNotFoundException ex)
             {
                 return NotFound(new { message = ex.Message });
+            }
+            catch (Exception ex)
+            {
+                return StatusCode(500, new { message = ex.Message });
             }
         }
 
@@ -210,8 +214,13 @@ namespace zenneDex.Controllers
                 }
 
                 var updatedMockup = await _service.UpdateMockupAsync(mockupId, fileModel, thumbFileModel, name, designWidth, designHeight, printWidth, printHeight);
-                // A null result maps to 404, but any files saved above have already been written.
-                if (updatedMockup == null) return NotFound("Mockup not found");
+                // A null result maps to 404, and the files saved above are deleted again.
+                if (updatedMockup == null)
+                {
+                    if (fileModel != null) await _fileStorageService.DeleteFileAsync(fileModel.Id);
+                    if (thumbFileModel != null) await _fileStorageService.DeleteFileAsync(thumbFileModel.Id);
+                    return NotFound("Mockup not found");
+                }
 
                 return Ok(updatedMockup);
             }

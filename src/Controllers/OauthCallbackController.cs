@@ -120,7 +120,7 @@ public class OauthCallbackController : ControllerBase
                 Name = user.Email,
                 Email = user.Email,
                 Username = username,
-                Password = "aze",
+                Password = Guid.NewGuid().ToString(),
                 Active = true,
                 Provider = provider
             };

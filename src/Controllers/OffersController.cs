@@ -156,12 +156,14 @@ namespace zenneDex.Controllers
             {
                 fileModel = await _fileStorageService.SaveFileAsync(image, "offers"); // Save to a dedicated "offers" folder
 
-                if (offer.BannerImageId.HasValue)
-                    await _fileStorageService.DeleteFileAsync(offer.BannerImageId.Value);
-
+                var oldBannerImageId = offer.BannerImageId;
                 offer.BannerImageId = fileModel.Id;
                 offer.UpdatedAt = DateTime.UtcNow;
                 await _context.SaveChangesAsync();
+
+                // The old banner goes only once the offer points at the new one.
+                if (oldBannerImageId.HasValue)
+                    try { await _fileStorageService.DeleteFileAsync(oldBannerImageId.Value); } catch { }
 
                 var response = new ProductImageUploadResponse(fileModel);
                 return Ok(response);

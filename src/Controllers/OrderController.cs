@@ -5,6 +5,7 @@ using zenneDex.Responses;
 using zenneDex.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using System.Security.Claims;
 
 namespace zenneDex.Controllers
 {
@@ -32,6 +33,7 @@ namespace zenneDex.Controllers
         {
             var order = await _orderService.GetByIdAsync(id);
             if (order == null) return NotFound();
+            if (!IsOwnerOrStaff(order.UserId)) return Forbid();
             return Ok(order);
         }
 
@@ -42,11 +44,14 @@ namespace zenneDex.Controllers
       [FromQuery] long? userId = null, // Added userId filter
       [FromQuery] OrderStatus? status = null) // Added status filter
         {
+            // A USER lists their own orders only.
+            if (User.IsInRole("USER")) userId = long.Parse(User.FindFirstValue(ClaimTypes.NameIdentifier)!);
             var result = await _orderService.GetPagedOrdersAsync(page, size, userId, status);
             return Ok(result);
         }
 
         [HttpPut("{id}")]
+        [Authorize(Roles = "ADMIN,SUB_ADMIN")]
         public async Task<ActionResult<Order>> Update(long id, OrderUpdateRequest request)
         {
             var updatedOrder = await _orderService.UpdateOrderAsync(id, request);
@@ -55,6 +60,7 @@ namespace zenneDex.Controllers
         }
 
         [HttpDelete("{id}")]
+        [Authorize(Roles = "ADMIN,SUB_ADMIN")]
         public async Task<IActionResult> Delete(long id)
         {
             var result = await _orderService.DeleteOrderAsync(id);
@@ -63,6 +69,7 @@ namespace zenneDex.Controllers
         }
 
         [HttpPut("status/{id}")]
+        [Authorize(Roles = "ADMIN,SUB_ADMIN")]
         public async Task<IActionResult> UpdateStatus(long id, [FromQuery] OrderStatus status)
         {
             var success = await _orderService.UpdateStatusAsync(id, status);
@@ -76,6 +83,8 @@ namespace zenneDex.Controllers
 
             try
             {
+                var owned = await _orderService.GetByIdAsync(orderId);
+                if (owned != null && !IsOwnerOrStaff(owned.UserId)) return Forbid();
                 var order = await _orderService.UpdateOrderAddressAsync(orderId, request);
                 if (order == null) return NotFound("Order not found");
                 return Ok(order);
@@ -88,6 +97,10 @@ namespace zenneDex.Controllers
 
         }
 
-
+        /// <summary>
+        /// ADMIN and SUB_ADMIN reach every order; a USER only their own.
+        /// </summary>
+        private bool IsOwnerOrStaff(long userId) =>
+            !User.IsInRole("USER") || User.FindFirstValue(ClaimTypes.NameIdentifier) == userId.ToString();
     }
 }

@@ -3,6 +3,7 @@ using zenneDex.Requests;
 using zenneDex.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using System.Security.Claims;
 namespace zenneDex.Controllers;
 
 [ApiController]
@@ -23,10 +24,14 @@ public class PaymentController : ControllerBase
     public async Task<IActionResult> GetById(long id)
     {
         var payment = await _paymentService.GetPaymentById(id);
+        // A USER reads the payments of their own orders only.
+        if (payment is not null && User.IsInRole("USER") && User.FindFirstValue(ClaimTypes.NameIdentifier) != payment.Order.UserId.ToString())
+            return Forbid();
         return payment is not null ? Ok(payment) : NotFound();
     }
 
     [HttpGet("all-payments-list")]
+    [Authorize(Roles = "ADMIN,SUB_ADMIN")]
     public async Task<IActionResult> GetAll()
     {
         var payments = await _paymentService.GetAllPayments();
@@ -51,6 +56,7 @@ public class PaymentController : ControllerBase
     }
 
     [HttpDelete("delete-payment{id}")]
+    [Authorize(Roles = "ADMIN,SUB_ADMIN")]
     public async Task<IActionResult> Delete(long id)
     {
         var result = await _paymentService.DeletePayment(id);
@@ -58,6 +64,7 @@ public class PaymentController : ControllerBase
     }
 
     [HttpPatch("update-payment-status/{id}")]
+    [Authorize(Roles = "ADMIN,SUB_ADMIN")]
     public async Task<IActionResult> UpdateStatus(long id, [FromBody] PaymentStatus status)
     {
         var updatedPayment = await _paymentService.UpdateStatus(id, status);

@@ -332,9 +332,13 @@ namespace zenneDex.Controllers
 
                 return Ok(product);
             }
-            catch (Exception ex)
+            catch (KeyNotFoundException ex)
             {
                 return NotFound(new { message = ex.Message });
+            }
+            catch (Exception ex)
+            {
+                return StatusCode(500, new { message = ex.Message });
             }
         }
 
@@ -376,7 +380,7 @@ namespace zenneDex.Controllers
             return Ok(products);
         }
 
-        [HttpPut("get-step-by-id/{id}")]
+        [HttpGet("get-step-by-id/{id}")]
         [AllowAnonymous]
         public async Task<IActionResult> GetStepById(long id)
         {
@@ -433,7 +437,7 @@ namespace zenneDex.Controllers
 
         // Thawani: After payment, redirect user to your frontend success page.
         [HttpGet("confirm-payment")]
-        public async Task<IActionResult> ConfirmPayment([FromQuery] string token, [FromQuery] long orderId)
+        public async Task<IActionResult> ConfirmPayment([FromQuery] string token, [FromQuery] long orderId, [FromServices] IConfiguration configuration)
         {
             var settings = await _oauthSettingsService.GetOrCreateSettingsAsync();
             if (string.IsNullOrEmpty(settings.ThawaniRoot) || string.IsNullOrEmpty(settings.ThawaniApiKey))
@@ -490,16 +494,17 @@ namespace zenneDex.Controllers
                             _context.Invoices.Add(invoice);
                             await _context.SaveChangesAsync();
                         }
-                        return Redirect($"http://localhost:3001/payment/success?orderId={orderId}");
+                        return Redirect($"{configuration["FrontendUrl"]}/payment/success?orderId={orderId}");
                     }
                 }
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"Error confirming payment: {ex.Message}");
+                return StatusCode(500, $"Error confirming payment: {ex.Message}");
             }
 
-            return Redirect($"http://localhost:3001/payment/cancel");
+            return Redirect($"{configuration["FrontendUrl"]}/payment/cancel");
         }
 
     }

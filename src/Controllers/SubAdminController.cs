@@ -31,6 +31,7 @@ namespace zenneDex.Controllers
         }
 
         [HttpPost("add_sub_admin")]
+        [Authorize(Roles = "ADMIN")]
         public async Task<ActionResult<User>> AddEmployee([FromBody] SubAdminRequest request)
         {
             if (string.IsNullOrEmpty(request.Password) || string.IsNullOrEmpty(request.Email))
@@ -79,6 +80,7 @@ namespace zenneDex.Controllers
         }
 
         [HttpPut("update_sub_admin_privileges/{userId}")]
+        [Authorize(Roles = "ADMIN")]
         public async Task<ActionResult<User>> UpdateSubAdminPrivileges(long userId, [FromBody] UpdateSubAdminPrivilegesRequest request)
         {
             if (userId <= 0)

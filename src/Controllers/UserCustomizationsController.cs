@@ -114,6 +114,7 @@ namespace zenneDex.Controllers
             if (string.IsNullOrWhiteSpace(request.StepName))
                 return BadRequest("StepName is required");
 
+            if (!await IsOwnerOrStaffAsync(customizationId)) return Forbid();
             var customization = await _customizationService.SaveStepAsync(customizationId, request);
             return Ok(MapToDto(customization));
         }
@@ -140,6 +141,7 @@ namespace zenneDex.Controllers
     {
         try
         {
+            if (!await IsOwnerOrStaffAsync(customizationId)) return Forbid();
             var customization = await _customizationService.CompleteCustomizationAsync(customizationId);
             return Ok(MapToDto(customization));
         }
@@ -166,6 +168,7 @@ namespace zenneDex.Controllers
     {
         try
         {
+            if (!await IsOwnerOrStaffAsync(customizationId)) return Forbid();
             var customization = await _customizationService.GetUserCustomizationByIdAsync(customizationId);
             return Ok(MapToDto(customization));
         }
@@ -265,6 +268,7 @@ namespace zenneDex.Controllers
     {
         try
         {
+            if (!await IsOwnerOrStaffAsync(customizationId)) return Forbid();
             var customization = await _customizationService.UpdateCustomizationAsync(customizationId, request);
             return Ok(MapToDto(customization));
         }
@@ -285,6 +289,7 @@ namespace zenneDex.Controllers
     {
         try
         {
+            if (!await IsOwnerOrStaffAsync(customizationId)) return Forbid();
             await _customizationService.DeleteCustomizationAsync(customizationId);
             return NoContent();
         }
@@ -299,6 +304,14 @@ namespace zenneDex.Controllers
         }
     }
 
+
+        /// <summary>
+        /// ADMIN and SUB_ADMIN reach every customization; a USER only their own. An unknown id
+        /// throws KeyNotFoundException.
+        /// </summary>
+        private async Task<bool> IsOwnerOrStaffAsync(Guid customizationId) =>
+            !User.IsInRole("USER") || (await _customizationService.GetUserCustomizationByIdAsync(customizationId)).UserId.ToString()
+                == User.FindFirstValue(ClaimTypes.NameIdentifier);
 
         #region Mapping Methods
 

@@ -85,8 +85,8 @@ public class OfferProduct
     public string OfferId { get; set; }
 
     /// <summary>
-    /// Mapping this property to the column "OfferId" while a string property is also named OfferId
-    /// means both target a column of that name; changing either name changes the schema.
+    /// This property alone maps to the column "OfferId": DataContext leaves the string OfferId out
+    /// of the model. Renaming either changes the schema.
     /// </summary>
     [Column("OfferId")]
     public int OfferForeignKey { get; set; }

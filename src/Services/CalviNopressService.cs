@@ -130,7 +130,7 @@ var resolvedName = names?.FirstOrDefault(n => n.LanguageTag == "en")?.Value
                     consignorCompany = req.ShipperCompanyName,
                     consignorAddress = req.ShipperAddress,
                 consignorCity = !string.IsNullOrWhiteSpace(req.ShipperCity) ? req.ShipperCity : "Muscat",
-                consignorCountry = !string.IsNullOrWhiteSpace(req.ShipperCity) ? req.ShipperCity : "Muscat",
+                consignorCountry = "Oman",
                 consignorState = "Muscat",
                 consignorInternationalCountry = "Oman",
                 consignorMobile = FormatMivifenPhone(req.ShipperMobile),

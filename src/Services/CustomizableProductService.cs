@@ -209,7 +209,7 @@ public class CustomizableProductService
             .AsSplitQuery()
             .FirstOrDefaultAsync(p => p.Id == id && !p.Archive);
 
-        if (product == null) throw new Exception("Product not found");
+        if (product == null) throw new KeyNotFoundException("Product not found");
 
         // Category is dereferenced directly. A product always has CategoryId set, because create
         // and update check that the category exists.

@@ -43,12 +43,13 @@ public class FacebookOAuthService : BaseOAuthService
         var accessToken = tokenData.GetProperty("access_token").GetString();
 
         var userResponse = await client.GetAsync($"{_configuration["OAuth:FacebookProfileUrl"]}?fields=id,name,email&access_token={accessToken}");
+        if (!userResponse.IsSuccessStatusCode) return (null!, null!, "Facebook profile request failed.");
         var fbUser = await userResponse.Content.ReadFromJsonAsync<JsonElement>();
 
         var externalUser = new ExternalUserData
         {
             Email = fbUser.TryGetProperty("email", out var e) ? e.GetString()! : $"{fbUser.GetProperty("id").GetString()}@facebook.com",
-            Name = fbUser.GetProperty("name").GetString()!,
+            Name = fbUser.TryGetProperty("name", out var n) ? n.GetString()! : "",
             ProviderUserId = fbUser.GetProperty("id").GetString()!
         };
 

@@ -21,6 +21,9 @@ public class InvoiceService
     /// </summary>
     public async Task<Invoice> CreateInvoiceAsync(InvoiceRequest request)
     {
+        // The order made below is kept only with its invoice.
+        await using var transaction = await _context.Database.BeginTransactionAsync();
+
         // 1. Find or Create Order
         Order order;
         long finalOrderId;
@@ -111,6 +114,7 @@ public class InvoiceService
         if (request.OfferIds != null) {
             foreach (var id in request.OfferIds) {
                 var o = await _context.Offers.FindAsync((int)id);
+                if (o == null) continue;
                 decimal price = o?.OfferPrice ?? 0;
                 invoice.InvoiceItems.Add(new OrderItem {
                     OfferId = id, Quantity = 1, UnitPrice = price, OrderId = finalOrderId
@@ -128,6 +132,7 @@ public class InvoiceService
 
         _context.Invoices.Add(invoice);
         await _context.SaveChangesAsync();
+        await transaction.CommitAsync();
         return invoice;
     }
 

@@ -87,7 +87,7 @@ namespace zenneDex.Services {
                     var orderItem = new OrderItem {
                         OfferId = id,
                         Quantity = 1,
-                        UnitPrice = offer.OfferPrice!.Value
+                        UnitPrice = offer.OfferPrice ?? 0
                     };
                     orderItems.Add(orderItem);
                     subtotal += orderItem.UnitPrice;
@@ -159,6 +159,7 @@ namespace zenneDex.Services {
                 if (request.OfferIds != null) {
                     foreach (var oid in request.OfferIds) {
                         var o = await _context.Offers.FindAsync((int)oid);
+                        if (o == null) continue;
                         var price = o?.OfferPrice ?? 0;
                         order.OrderItems.Add(new OrderItem {
                             OfferId = oid,
@@ -169,8 +170,11 @@ namespace zenneDex.Services {
                     }
                 }
 
-                // Recalculate total only if items were replaced
                 order.TotalAmount = newSubtotal - order.Discount;
+            }
+            else if (request.Discount.HasValue) {
+                // The kept items with the new discount
+                order.TotalAmount = order.OrderItems.Sum(i => i.UnitPrice * i.Quantity) - order.Discount;
             }
 
             await _context.SaveChangesAsync();

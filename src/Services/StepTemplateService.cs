@@ -73,6 +73,9 @@ namespace zenneDex.Services
             if (product == null)
                 throw new Exception("Product not found");
 
+            // The step, its elements and options are saved together or not at all.
+            await using var transaction = await _context.Database.BeginTransactionAsync();
+
             // Create new step
             var newStep = new Step
             {
@@ -157,8 +160,7 @@ namespace zenneDex.Services
                 await _context.SaveChangesAsync();
             }
 
-            // Earlier saves are not rolled back if a later one fails, so a failure midway leaves a
-            // partly cloned step.
+            await transaction.CommitAsync();
             return await _context.Steps
                 .Include(s => s.StepName)
                 .Include(s => s.FormElements)

@@ -11,7 +11,7 @@ namespace zenneDex.Services
             if (string.IsNullOrWhiteSpace(settings.TwilioAccountSid) || string.IsNullOrWhiteSpace(settings.TwilioAuthToken) || string.IsNullOrWhiteSpace(settings.TwilioPhoneNumber))
                 return;
 
-            if (string.IsNullOrWhiteSpace(userPhone)) return;
+            if (string.IsNullOrWhiteSpace(userPhone) || string.IsNullOrWhiteSpace(settings.TwilioShippmentTemplate)) return;
            
             // TwilioClient.Init sets process-wide static credentials, so each send re-initializes
             // the shared client with these settings first.

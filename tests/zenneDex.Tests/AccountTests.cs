@@ -47,7 +47,13 @@ public class AccountTests(AppFactory app)
         Assert.Equal("Renamed " + tag, current.GetProperty("name").GetString());
         Assert.Equal("Muscat", current.GetProperty("city").GetString());
         Assert.Equal((int)RoleEnum.ROLE_SUB_ADMIN, current.GetProperty("role").GetInt32());
-        Assert.Equal(HttpStatusCode.NotFound, (await me.PatchAsJsonAsync("api/v1/user/update_User_profile/987654321", new { name = "x" })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await (await app.SignInAsync()).PatchAsJsonAsync("api/v1/user/update_User_profile/987654321", new { name = "x" })).StatusCode);
+
+        // Another signed-in user cannot change this profile.
+        var (other, otherPassword) = await SalesData.UserAsync(app);
+        var stranger = await app.SignInAsync(other.Username, otherPassword);
+        Assert.Equal(HttpStatusCode.Forbidden, (await stranger.PatchAsJsonAsync($"api/v1/user/update_User_profile/{id}", new { name = "Taken" })).StatusCode);
+        Assert.Equal("Renamed " + tag, (await (await me.GetAsync("api/v1/user/current_user")).JsonAsync()).GetProperty("name").GetString());
     }
 
     [Fact]
@@ -56,6 +62,9 @@ public class AccountTests(AppFactory app)
         var tag = Unique();
         var id = (await AddSubAdminAsync(await app.SignInAsync(), tag, "old-pass")).GetProperty("id").GetInt64();
         var me = await app.SignInAsync($"sub.{tag}@shop.example", "old-pass");
+        var (other, otherPassword) = await SalesData.UserAsync(app);
+        var stranger = await app.SignInAsync(other.Username, otherPassword);
+        Assert.Equal(HttpStatusCode.Forbidden, (await stranger.PatchAsJsonAsync($"api/v1/user/update_password/{id}", new { oldPassword = "old-pass", newPassword = "taken" })).StatusCode);
 
         var wrong = await me.PatchAsJsonAsync($"api/v1/user/update_password/{id}", new { oldPassword = "nope", newPassword = "new-pass" });
         Assert.Equal(HttpStatusCode.NotAcceptable, wrong.StatusCode);
@@ -110,6 +119,14 @@ public class AccountTests(AppFactory app)
         Assert.Equal("Email already registered via GOOGLE.", QueryHelpers.ParseQuery(refused.Headers.Location!.Query)["error"].ToString());
         Assert.StartsWith("https://printshop.example/oauth/error", refused.Headers.Location.ToString());
         Assert.Equal("Google code exchange failed.", QueryHelpers.ParseQuery(unknown.Headers.Location!.Query)["error"].ToString());
+
+        // A deactivated account gets no token from its provider either.
+        long takenId;
+        using (var scope = app.Services.CreateScope())
+            takenId = (await app.Service<UserService>(scope).FindByEmailAsync($"{taken}@example.com"))!.Id;
+        await (await (await app.SignInAsync()).PatchAsync($"api/v1/customers/toggle-active/{takenId}", null)).JsonAsync();
+        var deactivated = await NoRedirectClient().GetAsync($"api/v1/oauth/google/callback?code=code-{taken}");
+        Assert.Equal("Account is deactivated.", QueryHelpers.ParseQuery(deactivated.Headers.Location!.Query)["error"].ToString());
     }
 
     private async Task<User> SaveCustomerAsync(string tag, string? phone = null)
@@ -188,6 +205,10 @@ public class AccountTests(AppFactory app)
 
         await (await admin.PutAsJsonAsync($"api/SubAdmin/update_sub_admin_privileges/{id}",
             new { privileges = new[] { SubAdminPrivilegesEnum.INVOICES_READ } })).JsonAsync();
+        // Only an admin grants privileges or adds sub-admins.
+        Assert.Equal(HttpStatusCode.Forbidden, (await subAdmin.PutAsJsonAsync($"api/SubAdmin/update_sub_admin_privileges/{id}",
+            new { privileges = Enum.GetValues<SubAdminPrivilegesEnum>() })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await subAdmin.PostAsJsonAsync("api/SubAdmin/add_sub_admin", new { name = "x", email = $"made.{tag}@shop.example", password = "p" })).StatusCode);
         var page = await (await subAdmin.GetAsync($"api/SubAdmin/get_sub_admins?search={tag}")).JsonAsync();
         var listed = Assert.Single(page.GetProperty("items").EnumerateArray());
         Assert.Equal(id, listed.GetProperty("id").GetInt64());

@@ -376,7 +376,7 @@ public class CatalogueTests(AppFactory app)
             steps = new[] { new { stepOrder = 2, stepType = 3, stepName = Names("Colour") }, new { stepOrder = 1, stepType = 4, stepName = Names("Design") } }
         });
         var updated = await Put(admin, $"api/admin/Step/{single}", new { stepOrder = 4, stepType = 5, stepName = Names("Ship", "شحن") });
-        var read = await (await app.CreateClient().PutAsync($"api/Public/get-step-by-id/{single}", null)).JsonAsync();
+        var read = await (await app.CreateClient().GetAsync($"api/Public/get-step-by-id/{single}")).JsonAsync();
         await Put(admin, $"api/admin/Step/{Id(bulk[0])}", new { archive = true });
         var byProduct = await Get(app.CreateClient(), $"api/admin/Step/product/{product}");
         var deleted = await admin.DeleteAsync($"api/admin/Step/{single}");

@@ -59,6 +59,15 @@ public class CustomizationTests(AppFactory app)
         Assert.Equal(HttpStatusCode.BadRequest, (await buyer.PostAsJsonAsync($"api/UserCustomizations/save-new-step-in-customization/{id}", Step(3, " ", "x"))).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await buyer.PostAsJsonAsync($"api/UserCustomizations/save-new-step-in-customization/{Guid.NewGuid()}", Step(3, "New", "x"))).StatusCode);
 
+        // Another user can neither read nor change this customization.
+        var (other, otherPassword) = await SalesData.UserAsync(app);
+        var stranger = await app.SignInAsync(other.Username, otherPassword);
+        Assert.Equal(HttpStatusCode.Forbidden, (await stranger.GetAsync($"api/UserCustomizations/get-customization-by-id/{id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await stranger.PostAsJsonAsync($"api/UserCustomizations/save-new-step-in-customization/{id}", Step(3, "Theirs", "x"))).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await stranger.PostAsync($"api/UserCustomizations/make-customization-status-compleate/{id}", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await stranger.PutAsJsonAsync($"api/UserCustomizations/update-customization/{id}", new { totalPrice = 1m })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await stranger.DeleteAsync($"api/UserCustomizations/delete-customization/{id}")).StatusCode);
+
         var completed = await (await buyer.PostAsync($"api/UserCustomizations/make-customization-status-compleate/{id}", null)).JsonAsync();
         Assert.Equal("Completed", completed.GetProperty("status").GetString());
         Assert.Equal(HttpStatusCode.BadRequest, (await buyer.PostAsync($"api/UserCustomizations/make-customization-status-compleate/{id}", null)).StatusCode);
@@ -120,6 +129,8 @@ public class CustomizationTests(AppFactory app)
             Assert.Equal(expected, await client.GetByteArrayAsync(url.AbsolutePath));
         }
         Assert.Equal(HttpStatusCode.InternalServerError, (await client.PostAsJsonAsync("api/Upload/store-image", new { imageUrl = "data:image/png;base64,@@" })).StatusCode);
+        // Remote images come from the fal.ai hosts only.
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("api/Upload/store-image", new { imageUrl = "https://localhost:4568/zennedex" })).StatusCode);
     }
 
     [Fact]
@@ -147,6 +158,8 @@ public class CustomizationTests(AppFactory app)
 
         var missing = await client.PostAsJsonAsync("api/FalProxy/fal-ai/flux/schnell", new { prompt = "x" });
         Assert.Equal(HttpStatusCode.BadRequest, missing.StatusCode);
+        // Only the fal.ai hosts of the settings (here the stand-in at 127.0.0.1:5099) are reached.
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.SendAsync(Proxy(HttpMethod.Post, "fal-ai/flux/schnell", "http://localhost:5099/fal/fal-ai/flux/schnell", new { prompt = "a red mug" }))).StatusCode);
     }
 
     private static (int Width, int Height) PngSize(string dataUri)

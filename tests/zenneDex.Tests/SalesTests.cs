@@ -181,6 +181,22 @@ public class SalesTests(AppFactory app)
         Assert.Equal("Way 12", order.GetProperty("userAddress").GetProperty("addressLine1").GetString());
         Assert.Equal("Oman", order.GetProperty("userAddress").GetProperty("country").GetString());
 
+        // A new discount alone is taken off the lines: 2.5 + 4 - 1 = 5.5
+        Assert.Equal(5.5m, (await (await admin.PutAsJsonAsync($"api/Order/{id}", new { discount = 1m })).JsonAsync()).GetProperty("totalAmount").GetDecimal());
+
+        // The buyer reads the order but changes only its address; another user reaches none of it.
+        var buyer = await app.SignInAsync(user.Username, "buyer-pass");
+        var (other, otherPassword) = await SalesData.UserAsync(app);
+        var stranger = await app.SignInAsync(other.Username, otherPassword);
+        await (await buyer.GetAsync($"api/Order/{id}")).JsonAsync();
+        Assert.Equal(HttpStatusCode.Forbidden, (await buyer.PutAsync($"api/Order/status/{id}?status=PAID", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await buyer.PutAsJsonAsync($"api/Order/{id}", new { discount = 6.5m })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await buyer.DeleteAsync($"api/Order/{id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await stranger.GetAsync($"api/Order/{id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await stranger.PatchAsJsonAsync($"api/Order/update-shipping-address/{id}", new { city = "Sur" })).StatusCode);
+        Assert.Equal(0, (await (await stranger.GetAsync($"api/Order/get-all-orders-pg?userId={user.Id}")).JsonAsync()).GetProperty("totalCount").GetInt32());
+        Assert.Equal(1, (await (await buyer.GetAsync("api/Order/get-all-orders-pg")).JsonAsync()).GetProperty("totalCount").GetInt32());
+
         Assert.Equal(HttpStatusCode.NoContent, (await admin.DeleteAsync($"api/Order/{id}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"api/Order/{id}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await admin.PutAsync($"api/Order/status/{id}?status=PAID", null)).StatusCode);
@@ -207,6 +223,15 @@ public class SalesTests(AppFactory app)
         Assert.Equal((orderId, 5m, 0.5m, "OMR", 0), (payment.GetProperty("orderId").GetInt64(), payment.GetProperty("amount").GetDecimal(),
             payment.GetProperty("discount").GetDecimal(), payment.GetProperty("currency").GetString(), payment.GetProperty("status").GetInt32()));
         Assert.Contains((await (await admin.GetAsync("api/Payment/all-payments-list")).JsonAsync()).EnumerateArray(), p => p.GetProperty("id").GetInt64() == id);
+
+        // The buyer reads the payment but neither lists, marks nor deletes payments; another user cannot read it.
+        var buyer = await app.SignInAsync(user.Username, "buyer-pass");
+        var (other, otherPassword) = await SalesData.UserAsync(app);
+        await (await buyer.GetAsync($"api/Payment/get-payment-by-id/{id}")).JsonAsync();
+        Assert.Equal(HttpStatusCode.Forbidden, (await (await app.SignInAsync(other.Username, otherPassword)).GetAsync($"api/Payment/get-payment-by-id/{id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await buyer.GetAsync("api/Payment/all-payments-list")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await buyer.PatchAsJsonAsync($"api/Payment/update-payment-status/{id}", PaymentStatus.Paid)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await buyer.DeleteAsync($"api/Payment/delete-payment{id}")).StatusCode);
 
         var paid = await (await admin.PatchAsJsonAsync($"api/Payment/update-payment-status/{id}", PaymentStatus.Paid)).JsonAsync();
         Assert.Equal((int)PaymentStatus.Paid, paid.GetProperty("status").GetInt32());
@@ -252,12 +277,12 @@ public class SalesTests(AppFactory app)
         Assert.Equal((orderId.ToString(), 7500), (held.GetProperty("client_reference_id").GetString(), held.GetProperty("total_amount").GetInt32()));
 
         var unpaid = await browser.GetAsync($"api/Public/confirm-payment?token={token}&orderId={orderId}");
-        Assert.Equal("http://localhost:3001/payment/cancel", unpaid.Headers.Location!.ToString());
+        Assert.Equal("https://printshop.example/payment/cancel", unpaid.Headers.Location!.ToString());
 
         (await Gateway.PostAsync($"http://127.0.0.1:5099/thawani/test/sessions/{session}/pay", null)).EnsureSuccessStatusCode();
         Assert.Equal(HttpStatusCode.Unauthorized, (await browser.GetAsync($"api/Public/confirm-payment?token=forged&orderId={orderId}")).StatusCode);
         var confirmed = await browser.GetAsync($"api/Public/confirm-payment?token={token}&orderId={orderId}");
-        Assert.Equal($"http://localhost:3001/payment/success?orderId={orderId}", confirmed.Headers.Location!.ToString());
+        Assert.Equal($"https://printshop.example/payment/success?orderId={orderId}", confirmed.Headers.Location!.ToString());
 
         using (var scope = app.Services.CreateScope())
         {

@@ -77,6 +77,7 @@ namespace vendorApproverBackend.Controllers
         [Authorize(Roles = "ADMIN,USER,SUB_ADMIN")]
         public async Task<ActionResult<User>> UpdateEmployeeProfile(long userId, [FromBody] UpdateProfileRequest request)
         {
+            if (!IsCallerOrAdmin(userId)) return Forbid();
             try
             {
                 // Use the service method to update
@@ -101,7 +102,7 @@ namespace vendorApproverBackend.Controllers
                  long userId,
                  [FromBody] UpdatePasswordRequest request)
         {
-            
+            if (!IsCallerOrAdmin(userId)) return Forbid();
             try
             {
                 var updatedUser = await _userService.UpdateUserPasswordAsync(userId, request);
@@ -122,5 +123,11 @@ namespace vendorApproverBackend.Controllers
                 return StatusCode(500, "An error occurred while updating the password: " + ex.Message);
             }
         }
+
+        /// <summary>
+        /// A caller changes their own account; an ADMIN changes any.
+        /// </summary>
+        private bool IsCallerOrAdmin(long userId) =>
+            User.IsInRole("ADMIN") || User.FindFirstValue(ClaimTypes.NameIdentifier) == userId.ToString();
     }   
 }

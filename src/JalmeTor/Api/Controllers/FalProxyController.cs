@@ -35,7 +35,7 @@ namespace JalmeTor.Api.Controllers
         [HttpDelete]
         [HttpPatch]
         [Route("{**catchAll}")]
-        public async Task<IActionResult> ProxyRequest()
+        public async Task<IActionResult> ProxyRequest([FromServices] IConfiguration configuration)
         {
             try
             {
@@ -46,6 +46,10 @@ namespace JalmeTor.Api.Controllers
                 }
 
                 var targetUrl = targetUrlHeader.ToString();
+                if (!IsFalAddress(configuration, targetUrl))
+                {
+                    return BadRequest(new { error = "x-fal-target-url is not a fal.ai address" });
+                }
                 _logger.LogInformation("Proxying {Method} request to: {Url}", Request.Method, targetUrl);
 
                 var httpClient = _httpClientFactory.CreateClient();
@@ -103,5 +107,13 @@ namespace JalmeTor.Api.Controllers
                 return StatusCode(500, new { error = ex.Message });
             }
         }
+
+        /// <summary>
+        /// True for an absolute address on a host of the Fal:Hosts setting or one of its
+        /// subdomains; the proxy and the image store reach no other server.
+        /// </summary>
+        internal static bool IsFalAddress(IConfiguration configuration, string address) =>
+            Uri.TryCreate(address, UriKind.Absolute, out var uri) && (configuration["Fal:Hosts"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)
+                .Any(host => uri.Authority == host || uri.Authority.EndsWith("." + host));
     }
 }

@@ -19,7 +19,7 @@ namespace JalmeTor.Api.Controllers
         }
 
         [HttpPost("store-image")]
-        public async Task<IActionResult> StoreImage([FromBody] UploadRequest request)
+        public async Task<IActionResult> StoreImage([FromBody] UploadRequest request, [FromServices] IConfiguration configuration)
         {
             try
             {
@@ -35,6 +35,9 @@ namespace JalmeTor.Api.Controllers
                       var base64Data = request.ImageUrl.Split(',')[1];
                     var imageBytes = System.Convert.FromBase64String(base64Data);
                     await System.IO.File.WriteAllBytesAsync(filePath, imageBytes);
+                }
+                else if (!FalProxyController.IsFalAddress(configuration, request.ImageUrl)) {
+                    return BadRequest(new { error = "The image is not on a fal.ai address" });
                 }
                 else {
                     using var httpClient = new HttpClient();
