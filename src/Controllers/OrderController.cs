@@ -6,6 +6,7 @@ using zenneDex.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System.Security.Claims;
+using zenneDex.Utils;
 
 namespace zenneDex.Controllers
 {
@@ -33,7 +34,7 @@ namespace zenneDex.Controllers
         {
             var order = await _orderService.GetByIdAsync(id);
             if (order == null) return NotFound();
-            if (!IsOwnerOrStaff(order.UserId)) return Forbid();
+            if (!User.IsOwnerOrStaff(order.UserId)) return Forbid();
             return Ok(order);
         }
 
@@ -84,7 +85,7 @@ namespace zenneDex.Controllers
             try
             {
                 var owned = await _orderService.GetByIdAsync(orderId);
-                if (owned != null && !IsOwnerOrStaff(owned.UserId)) return Forbid();
+                if (owned != null && !User.IsOwnerOrStaff(owned.UserId)) return Forbid();
                 var order = await _orderService.UpdateOrderAddressAsync(orderId, request);
                 if (order == null) return NotFound("Order not found");
                 return Ok(order);
@@ -97,10 +98,6 @@ namespace zenneDex.Controllers
 
         }
 
-        /// <summary>
-        /// ADMIN and SUB_ADMIN reach every order; a USER only their own.
-        /// </summary>
-        private bool IsOwnerOrStaff(long userId) =>
-            !User.IsInRole("USER") || User.FindFirstValue(ClaimTypes.NameIdentifier) == userId.ToString();
+
     }
 }

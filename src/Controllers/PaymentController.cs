@@ -3,7 +3,7 @@ using zenneDex.Requests;
 using zenneDex.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using System.Security.Claims;
+using zenneDex.Utils;
 namespace zenneDex.Controllers;
 
 [ApiController]
@@ -25,7 +25,7 @@ public class PaymentController : ControllerBase
     {
         var payment = await _paymentService.GetPaymentById(id);
         // A USER reads the payments of their own orders only.
-        if (payment is not null && User.IsInRole("USER") && User.FindFirstValue(ClaimTypes.NameIdentifier) != payment.Order.UserId.ToString())
+        if (payment is not null && !User.IsOwnerOrStaff(payment.Order.UserId))
             return Forbid();
         return payment is not null ? Ok(payment) : NotFound();
     }

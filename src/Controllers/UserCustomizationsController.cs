@@ -6,6 +6,7 @@ using zenneDex.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System.Security.Claims;
+using zenneDex.Utils;
 
 namespace zenneDex.Controllers
 {
@@ -306,12 +307,11 @@ namespace zenneDex.Controllers
 
 
         /// <summary>
-        /// ADMIN and SUB_ADMIN reach every customization; a USER only their own. An unknown id
-        /// throws KeyNotFoundException.
+        /// Whether the caller may reach this customization; an unknown id throws
+        /// KeyNotFoundException.
         /// </summary>
         private async Task<bool> IsOwnerOrStaffAsync(Guid customizationId) =>
-            !User.IsInRole("USER") || (await _customizationService.GetUserCustomizationByIdAsync(customizationId)).UserId.ToString()
-                == User.FindFirstValue(ClaimTypes.NameIdentifier);
+            User.IsOwnerOrStaff((await _customizationService.GetUserCustomizationByIdAsync(customizationId)).UserId);
 
         #region Mapping Methods
 
