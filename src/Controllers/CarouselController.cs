@@ -118,7 +118,7 @@ namespace zenneDex.Controllers
 
         // POST: api/Carousel/upload-carousel-image/{carouselId}
         [HttpPost("upload-carousel-image/{carouselId:long}")]
-        public async Task<ActionResult<ProductImageUploadResponse>> UploadCategoryImage(
+        public async Task<ActionResult<ProductImageUploadResponse>> UploadCarouselImage(
         long carouselId,
         IFormFile image
         )
@@ -134,11 +134,11 @@ namespace zenneDex.Controllers
                 var fileModel = await _fileStorageService.SaveFileAsync(image, "carouselImages");
 
                 // Now, update the carousel item with this image
-                var updatedCategory = await _service.UpdateCarouselImageAsync(carouselId, fileModel);
+                var updatedCarousel = await _service.UpdateCarouselImageAsync(carouselId, fileModel);
 
                 // The file is saved before the slide is looked up, so it is removed again when the
                 // id does not exist.
-                if (updatedCategory == null)
+                if (updatedCarousel == null)
                 {
                     await _fileStorageService.DeleteFileAsync(fileModel.Id); // Clean up the orphaned file
                     return NotFound($"Carousel with ID {carouselId} not found. Image upload failed.");

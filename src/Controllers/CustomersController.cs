@@ -30,11 +30,10 @@ namespace zenneDex.Controllers
         }
 
         /// <summary>
-        /// Despite the method name, this only returns users with ROLE_USER. Page defaults to 0 and
-        /// size to 5; search is optional.
+        /// Returns only users with ROLE_USER. Page defaults to 0 and size to 5; search is optional.
         /// </summary>
         [HttpGet("get_all_customers")]
-        public async Task<ActionResult<PagedResult<User>>> GetSubAdmins(
+        public async Task<ActionResult<PagedResult<User>>> GetCustomers(
             [FromQuery] int page = 0,
             [FromQuery] int size = 5,
             [FromQuery] string? search = null)

@@ -85,7 +85,7 @@ namespace zenneDex.Controllers
 
         }
         [HttpGet("get-setting")]
-        public async Task<ActionResult<OAuthSettingsResponseDto2>> GetSettings()
+        public async Task<ActionResult<OAuthSettingsResponseDto>> GetSettings()
         {
             var settings = await _settingsService.GetOrCreateSettingsAsync();
             return Ok(settings.ToResponseDto());

@@ -32,7 +32,7 @@ namespace zenneDex.Controllers
 
         [HttpPost("add_sub_admin")]
         [Authorize(Roles = "ADMIN")]
-        public async Task<ActionResult<User>> AddEmployee([FromBody] SubAdminRequest request)
+        public async Task<ActionResult<User>> AddSubAdmin([FromBody] SubAdminRequest request)
         {
             if (string.IsNullOrEmpty(request.Password) || string.IsNullOrEmpty(request.Email))
             {

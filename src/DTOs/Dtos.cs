@@ -64,7 +64,7 @@ namespace zenneDex.DTOs
     /// <summary>
     /// The settings a public client may see: identifiers and public keys, no secret.
     /// </summary>
-    public class OAuthSettingsResponseDto2
+    public class OAuthSettingsResponseDto
     {
         public string GoogleClientId { get; set; } = "";
         public string FacebookAppId { get; set; } = "";
@@ -76,7 +76,7 @@ namespace zenneDex.DTOs
 
     public static class OAuthSettingsExtensions
     {
-        public static OAuthSettingsResponseDto2 ToResponseDto(this OAuthSettings settings) => new()
+        public static OAuthSettingsResponseDto ToResponseDto(this OAuthSettings settings) => new()
         {
             GoogleClientId = settings.GoogleClientId,
             FacebookAppId = settings.FacebookAppId,

@@ -75,7 +75,7 @@ namespace vendorApproverBackend.Controllers
 
         [HttpPatch("update_User_profile/{userId}")]
         [Authorize(Roles = "ADMIN,USER,SUB_ADMIN")]
-        public async Task<ActionResult<User>> UpdateEmployeeProfile(long userId, [FromBody] UpdateProfileRequest request)
+        public async Task<ActionResult<User>> UpdateUserProfile(long userId, [FromBody] UpdateProfileRequest request)
         {
             if (!IsCallerOrAdmin(userId)) return Forbid();
             try
