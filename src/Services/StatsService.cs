@@ -262,7 +262,7 @@ if (response.TotalPaidAmount > 0)
                     break;
                 case ReportDateEum.WEEKLY:
                     // Calculate start of week
-                    int diff = (7 + (int)now.DayOfWeek - 0) % 7; // Assuming Sunday start
+                    int diff = (7 + (int)now.DayOfWeek - (int)DayOfWeek.Sunday) % 7; // Assuming Sunday start
                     // The subtraction is taken on the full timestamp and only then truncated with
                     // Date, so fromDate lands on midnight of that Sunday.
                     fromDate = now.AddDays(-1 * diff).Date;
