@@ -12,7 +12,7 @@ namespace zenneDex.Controllers
 {
     [ApiController]
     [Route("api/[controller]")]
-    [Authorize(Roles = $"ADMIN,SUB_ADMIN,USER")]
+    [Authorize(Roles = "ADMIN,SUB_ADMIN,USER")]
     public class OrderController : ControllerBase
     {
         private readonly OrderService _orderService;

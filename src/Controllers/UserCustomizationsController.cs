@@ -50,10 +50,8 @@ namespace zenneDex.Controllers
 
                 if (request.Steps == null || !request.Steps.Any())
                     return BadRequest("At least one step is required");
-
-            long userId = user.Id;
             var customization = await _customizationService.CreateAndSaveStepsAsync(
-                userId,
+                user.Id,
                 request.ProductId,
                 request.Steps);
 
@@ -91,8 +89,7 @@ namespace zenneDex.Controllers
                 {
                     return NotFound("User not found.");
                 }
-                long userId = user.Id;
-            var customization = await _customizationService.GetLastInProgressCustomizationByUserAsync(userId, productId);
+            var customization = await _customizationService.GetLastInProgressCustomizationByUserAsync(user.Id, productId);
 
             if (customization == null)
                 return BadRequest("No in-progress customization found for this user");
@@ -204,8 +201,7 @@ namespace zenneDex.Controllers
                 {
                     return NotFound("User not found.");
                 }
-                long userId = user.Id;
-            var customizations = await _customizationService.GetUserCustomizationsByUserIdAsync(userId);
+            var customizations = await _customizationService.GetUserCustomizationsByUserIdAsync(user.Id);
             return Ok(customizations.Select(MapToDto));
         }
         catch (Exception ex)
@@ -235,8 +231,7 @@ namespace zenneDex.Controllers
                 {
                     return NotFound("User not found.");
                 }
-                long userId = user.Id;
-            var customizations = await _customizationService.GetUserCustomizationsByProductAsync(userId, productId);
+            var customizations = await _customizationService.GetUserCustomizationsByProductAsync(user.Id, productId);
             return Ok(customizations.Select(MapToDto));
         }
         catch (Exception ex)

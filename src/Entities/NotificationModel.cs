@@ -63,7 +63,7 @@ namespace zenneDex.Entities
         {
             // The "logoUrl" key carries LogUrl and the map uses the spelling "reciver"; consumers
             // depend on these exact key names.
-            var map = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { "id", Id.ToString() },
                 { "sender", SenderId?.ToString() ?? "" },  // Handling nullable property
@@ -76,8 +76,6 @@ namespace zenneDex.Entities
                 { "logoUrl", LogUrl ?? "" },  // Handling nullable property
                 { "timestmp", Timestmp.ToString("o") } // ISO 8601 format for datetime
             };
-
-            return map;
         }
     }
 }

@@ -31,8 +31,7 @@ namespace zenneDex.Services
             // Send the message using FirebaseMessaging
             try
             {
-                var response = await FirebaseMessaging.DefaultInstance.SendAsync(message);
-                return response;
+                return await FirebaseMessaging.DefaultInstance.SendAsync(message);
             }
             catch (Exception ex)
             {

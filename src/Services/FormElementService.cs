@@ -114,15 +114,13 @@ public class FormElementService
 
         // Results come back sorted by ElementOrder, not in request order. An empty FormElements
         // list gives an empty result.
-        var result = await _context.FormElements
+        return await _context.FormElements
             .Include(fe => fe.Label)
             .Include(fe => fe.Options.OrderBy(o => o.OptionOrder))
             .ThenInclude(o => o.OptionLabel)
             .Where(fe => elementIds.Contains(fe.Id))
             .OrderBy(fe => fe.ElementOrder)
             .ToListAsync();
-
-        return result;
     }
 
     public async Task<FormElement> UpdateFormElementAsync(long id, UpdateFormElementRequest request)

@@ -30,9 +30,6 @@ public class GeminiService : IGeminiService
         var apiKey = _configuration["Fal:ApiKey"];
         var url = _configuration["Fal:GenerateUrl"];
 
-        // The prompt is passed through as given.
-        var enhancedPrompt = request.Prompt;
-
         // Convert aspect ratio to fal.ai format
         string imageSize = "square";
         // Any ratio not listed here, including null or an empty string, falls back to "square".
@@ -56,7 +53,7 @@ public class GeminiService : IGeminiService
         // names here are the wire names.
         var falRequest = new
         {
-            prompt = enhancedPrompt,
+            prompt = request.Prompt,
             image_size = imageSize,
             num_inference_steps = 4,
             num_images = 1,
@@ -128,8 +125,6 @@ public class GeminiService : IGeminiService
             imageData = imageData.Split(',')[1];
         }
 
-        var enhancedPrompt = request.Prompt;
-
         // Convert aspect ratio to fal.ai format
         string imageSize = "square";
         switch (request.AspectRatio)
@@ -154,7 +149,7 @@ public class GeminiService : IGeminiService
         // The edit uses the same fixed step count as generation, plus a fixed strength of 0.8.
         var falRequest = new
         {
-            prompt = enhancedPrompt,
+            prompt = request.Prompt,
             image_url = sourceImageUrl,
             image_size = imageSize,
             num_inference_steps = 4,

@@ -48,9 +48,7 @@ public class NotificationService
 
     public async Task<NotificationModel> FindByIdAsync(long id)
     {
-       NotificationModel notification=
-           await _context.NotificationModels.FirstOrDefaultAsync(n => n.Id == id);
-       return notification;
+       return await _context.NotificationModels.FirstOrDefaultAsync(n => n.Id == id);
     }
     
        public async Task<PagedResult<NotificationModel>> AllNotificationByUserAsync(int page,int size,User user)

@@ -28,7 +28,7 @@ namespace zenneDex.Services
 
         private ProductCategory ConvertDtoToEntity(ProductCategoryDto dto)
         {
-            var category = new ProductCategory
+            return new ProductCategory
             {
                 Archive = dto.Archive,
                 Name = dto.Name.Select(n => new DynamicValue
@@ -37,7 +37,6 @@ namespace zenneDex.Services
                     LanguageTag = n.LanguageTag
                 }).ToList()
             };
-            return category;
         }
         public async Task<ProductCategory> AddCategoryAsync(ProductCategoryDto dto)
         {

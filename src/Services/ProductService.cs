@@ -80,7 +80,7 @@ namespace zenneDex.Services
                 query = query.Where(p => p.CategoryId == categoryId.Value);
 
             if (status.HasValue)
-                query = query.Where(p => (int)p.Status == (int)status.Value);
+                query = query.Where(p => p.Status == status.Value);
 
             // Both price bounds are exclusive, so a product priced exactly at lowPrice or
             // highPrice is left out.

@@ -10,8 +10,7 @@ namespace zenneDex.Services
         public List<PrivilegeResponse> GetSubAdminPrivileges()
         {
             // Each enum member becomes one entry, in the order Enum.GetValues returns them.
-            var privileges = Enum.GetValues(typeof(SubAdminPrivilegesEnum))
-                .Cast<SubAdminPrivilegesEnum>()
+            return Enum.GetValues<SubAdminPrivilegesEnum>()
                 .Select(e =>
                 {
                     var enumValue = e.ToString();
@@ -37,8 +36,6 @@ namespace zenneDex.Services
                     };
                 })
                 .ToList();
-
-            return privileges;
         }
        
     }

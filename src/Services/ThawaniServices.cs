@@ -100,8 +100,7 @@ namespace zenneDex.Services
                 return null;
             }
 
-            var responseData = await response.Content.ReadFromJsonAsync<ThawaniPaymentResponse>();
-            return responseData;
+            return await response.Content.ReadFromJsonAsync<ThawaniPaymentResponse>();
         }
     }
 }

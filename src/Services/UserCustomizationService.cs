@@ -181,7 +181,7 @@ namespace zenneDex.Services
 
         public async Task<UserCustomization?> GetLastInProgressCustomizationByUserAsync(long userId, long productId)
         {
-            var customization = await _context.UserCustomizations
+            return await _context.UserCustomizations
                 .Where(uc => uc.UserId == userId && uc.ProductId == productId && uc.Status == CustomizationStatusEnum.InProgress)
                 .Include(uc => uc.Product)
                 .Include(uc => uc.Steps)
@@ -194,8 +194,6 @@ namespace zenneDex.Services
                         .ThenInclude(um => um.Thumbnail)
                 .OrderByDescending(uc => uc.UpdatedAt)
                 .FirstOrDefaultAsync();
-
-            return customization;
         }
 
         public async Task<UserCustomization> CompleteCustomizationAsync(Guid customizationId)
