@@ -320,7 +320,6 @@ namespace zenneDex.Controllers
         }
 
         // CustomizableProduct Services
-        // CustomizableProduct Services
 
         [HttpGet("get-customizable-product-by-id/{id}")]
         [AllowAnonymous]
@@ -342,7 +341,7 @@ namespace zenneDex.Controllers
             }
         }
 
-        // 2. Get All Products
+        // Get All Products
         [HttpGet("get-all-customizable-products")]
         [AllowAnonymous]
         public async Task<IActionResult> GetAll([FromQuery] bool includeArchived = false)
@@ -371,7 +370,7 @@ namespace zenneDex.Controllers
 
             return Ok(result);
         }
-        // 3. Get Products By Category
+        // Get Products By Category
         [HttpGet("get-all-customizable-products-by-category/{categoryId}")]
         [AllowAnonymous]
         public async Task<IActionResult> GetByCategory(long categoryId)
@@ -397,7 +396,7 @@ namespace zenneDex.Controllers
         }
 
         // ==========================================
-        // 2. GET ALL (List for Frontend/Toggle Board)
+        // GET ALL (List for Frontend/Toggle Board)
         // Handles "Get all content list with full details"
         [HttpGet("get-all-carousels-list")]
         public async Task<IActionResult> GetAllCarousels()

@@ -24,7 +24,7 @@ namespace zenneDex.Controllers
             _fileStorageService = fileStorageService;
         }
 
-        // --- 1. GET ALL PRODUCTS WITH FILTERING ---
+        // --- GET ALL PRODUCTS WITH FILTERING ---
         [HttpGet("all-sellable-products-list")]
         public async Task<ActionResult<List<SellableProductResponse>>> GetAllProducts(
             [FromQuery] string? search,
@@ -55,7 +55,7 @@ namespace zenneDex.Controllers
             return Ok(response);
         }
 
-        // --- 2. GET PRODUCT BY ID ---
+        // --- GET PRODUCT BY ID ---
         [HttpGet("sellable-product-by-id/{productId:int}")]
         public async Task<ActionResult<SellableProductResponse>> GetProductById(int productId)
         {
@@ -67,7 +67,7 @@ namespace zenneDex.Controllers
             return Ok(SellableProductResponse.FromEntity(product));
         }
 
-        // --- 3. CREATE PRODUCT ---
+        // --- CREATE PRODUCT ---
         [HttpPost("add")]
         public async Task<ActionResult<SellableProductResponse>> CreateProduct([FromBody] CreateSellableProductRequest request)
         {
@@ -86,7 +86,7 @@ namespace zenneDex.Controllers
             }
         }
 
-        // --- 4. UPDATE PRODUCT ---
+        // --- UPDATE PRODUCT ---
         [HttpPut("update-sellable-product/{productId:int}")]
         public async Task<ActionResult<SellableProductResponse>> UpdateProduct(int productId, [FromBody] UpdateSellableProductRequest request)
         {
@@ -109,7 +109,7 @@ namespace zenneDex.Controllers
             }
         }
 
-        // --- 5. DELETE PRODUCT ---
+        // --- DELETE PRODUCT ---
         [HttpDelete("delete-sellable-product/{productId:int}")]
         public async Task<IActionResult> DeleteProduct(int productId)
         {
@@ -121,7 +121,7 @@ namespace zenneDex.Controllers
             return NoContent(); // 204 No Content
         }
         
-        // --- 6. IMAGE UPLOAD ENDPOINT ---
+        // --- IMAGE UPLOAD ENDPOINT ---
         [HttpPost("upload-product-image/{productId:int}")]
         public async Task<ActionResult<ProductImageUploadResponse>> UploadProductImage(int productId, IFormFile image)
         {

@@ -17,7 +17,7 @@ namespace zenneDex.Controllers
             _translationService = translationService;
         }
 
-        // --- 1. GET AVAILABLE LANGUAGES LIST ---
+        // --- GET AVAILABLE LANGUAGES LIST ---
         [HttpGet("available-languages")]
         public async Task<ActionResult<List<Language>>> GetAvailableLanguages()
         {
@@ -25,7 +25,7 @@ namespace zenneDex.Controllers
             return Ok(languages);
         }
 
-        // --- 2. GET ACTIVE CONFIG SETTING ---
+        // --- GET ACTIVE CONFIG SETTING ---
         [HttpGet("active-transaction-languages")]
         public async Task<ActionResult<TranslationSetting>> GetActiveConfig()
         {
@@ -33,7 +33,7 @@ namespace zenneDex.Controllers
             return Ok(setting);
         }
 
-        // --- 3. UPDATE ACTIVE LANGUAGES ---
+        // --- UPDATE ACTIVE LANGUAGES ---
         [HttpPut("update-active-languages-translation")]
         public async Task<ActionResult<TranslationSetting>> UpdateActiveLanguages([FromBody] List<string> selectedTags)
         {

@@ -69,7 +69,7 @@ namespace zenneDex.Controllers
         }
     }
 
-     //3. Get Last "in_progress" Customization
+     // Get Last "in_progress" Customization
     [HttpGet("user/last-customization-in-progress/{productId}")]
     public async Task<ActionResult<UserCustomizationDto>> GetLastInProgressCustomization(long productId)
     {
@@ -103,7 +103,7 @@ namespace zenneDex.Controllers
         }
     }
 
-     //4. Save Step
+     // Save Step
     [HttpPost("save-new-step-in-customization/{customizationId}")]
     public async Task<ActionResult<UserCustomizationDto>> SaveStep(Guid customizationId, [FromBody] SaveCustomizationStepRequest request)
     {
@@ -133,7 +133,7 @@ namespace zenneDex.Controllers
         }
     }
 
-     //5. Complete Customization
+     // Complete Customization
     [HttpPost("make-customization-status-compleate/{customizationId}")]
     public async Task<ActionResult<UserCustomizationDto>> CompleteCustomization(Guid customizationId)
     {
@@ -160,7 +160,7 @@ namespace zenneDex.Controllers
         }
     }
 
-     //6. Get Customization By ID
+     // Get Customization By ID
     [HttpGet("get-customization-by-id/{customizationId}")]
     public async Task<ActionResult<UserCustomizationDto>> GetCustomizationById(Guid customizationId)
     {
@@ -181,7 +181,7 @@ namespace zenneDex.Controllers
         }
     }
 
-    //7. Get All User Customizations
+    // Get All User Customizations
     [HttpGet("user-all-compleate-customizations/customizations")]
     public async Task<ActionResult<IEnumerable<UserCustomizationDto>>> GetUserCustomizations()
     {
@@ -211,7 +211,7 @@ namespace zenneDex.Controllers
         }
     }
 
-     //8. Get User Customizations By Product
+     // Get User Customizations By Product
     [HttpGet("user/all-compleate-customizations-product/{productId}")]
     public async Task<ActionResult<IEnumerable<UserCustomizationDto>>> GetUserCustomizationsByProduct(long productId)
     {
@@ -241,7 +241,7 @@ namespace zenneDex.Controllers
         }
     }
 
-     //9. Get All Completed Customizations
+     // Get All Completed Customizations
     [HttpGet("admin/all")]
     [Authorize(Roles = "ADMIN")]
     public async Task<ActionResult<IEnumerable<UserCustomizationDto>>> GetAllCompletedCustomizations()
@@ -258,7 +258,7 @@ namespace zenneDex.Controllers
         }
     }
 
-    //10. Update Customization and Steps
+    // Update Customization and Steps
     [HttpPut("update-customization/{customizationId}")]
     public async Task<ActionResult<UserCustomizationDto>> UpdateCustomization(Guid customizationId, [FromBody] UpdateCustomizationRequest request)
     {
@@ -279,7 +279,7 @@ namespace zenneDex.Controllers
         }
     }
 
-    //11. Delete Customization
+    // Delete Customization
     [HttpDelete("delete-customization/{customizationId}")]
     public async Task<IActionResult> DeleteCustomization(Guid customizationId)
     {

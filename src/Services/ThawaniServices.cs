@@ -60,17 +60,17 @@ namespace zenneDex.Services
                 throw new Exception("Thawani configuration not found in the database.");
             }
 
-            // 2. Validate that selectors have actual values
+            // Validate that selectors have actual values
             if (string.IsNullOrWhiteSpace(settings.ThawaniCheckoutModelUrl) || string.IsNullOrWhiteSpace(settings.ThawaniPublicKey))
             {
                 throw new Exception("Thawani configuration is incomplete: Checkout URL or Public Key is missing.");
             }
 
-            // 3. Clean up inputs (remove trailing slashes or whitespace)
+            // Clean up inputs (remove trailing slashes or whitespace)
             string baseUrl = settings.ThawaniCheckoutModelUrl.Trim().TrimEnd('/');
             string publicKey = settings.ThawaniPublicKey.Trim();
 
-            // 4. Build the URL: {checkout_url}/pay/{session_id}?key={public_key}
+            // Build the URL: {checkout_url}/pay/{session_id}?key={public_key}
             return $"{baseUrl}/pay/{sessionId}?key={publicKey}";
         }
 

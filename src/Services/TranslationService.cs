@@ -19,14 +19,14 @@ namespace zenneDex.Services
             _context = context;
         }
 
-        // 1. List ALL languages available in your database
+        // List ALL languages available in your database
         public async Task<List<Language>> GetAllAvailableLanguagesAsync()
         {
             // Fetches all language options stored in your master Languages table
             return await _context.Languages.OrderBy(l => l.Id).ToListAsync();
         }
 
-        // 2. Fetch the current configuration (which languages are turned ON?)
+        // Fetch the current configuration (which languages are turned ON?)
         public async Task<TranslationSetting> GetTranslationSettingAsync()
         {
             // The settings live in a single row with id 1, which is created on first read.
@@ -58,7 +58,7 @@ namespace zenneDex.Services
             return setting;
         }
 
-        // 3. Update which languages are ACTIVE
+        // Update which languages are ACTIVE
         public async Task<TranslationSetting> UpdateActiveLanguagesAsync(List<string> selectedTags)
         {
             var setting = await GetTranslationSettingAsync();
